@@ -403,10 +403,9 @@ namespace SkypeSedator
                     endPos = currentSkypeSedatorCommandValue.IndexOf(search);
                     if ( endPos >= 0 )
                     {
-                        // Skips the search text plus one more character, so for "C:\x.exe" -n the
-                        // options start at "-n"; if that runs past the end, extraOptions stays
-                        // empty.
-                        endPos += 1 + search.Length; //add trailing characters to get to the extra options (if any)
+                        // Skips the search text, so for "C:\x.exe" -n the options are " -n", space
+                        // included; a value with nothing after the path keeps no options.
+                        endPos += search.Length; //add trailing characters to get to the extra options (if any)
                         if ( endPos > currentSkypeSedatorCommandValue.Length )
                         {
                             break;

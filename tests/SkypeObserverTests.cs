@@ -171,6 +171,24 @@ namespace SkypeSedator.Tests
             }
         }
 
+        [Theory]
+        [InlineData( "\"/a/SkypeSedator.exe\" \"/b/Skype\" /minimized", " \"/b/Skype\" /minimized" )]
+        [InlineData( "/a/SkypeSedator.exe -x", " -x" )]
+        [InlineData( "\"/a/SkypeSedator.exe\"", "" )]
+        public void J6_installRewritesPathAndKeepsOptions( string runValue, string options )
+        {
+            Registry.ClassesRoot.CreateSubKey( @"skype\shell\open\command" ).SetValue( "", "\"" + SkypePath + "\" \"/uri:%1\"" );
+            RegistryKey run = Registry.CurrentUser.CreateSubKey( RunKeyName );
+            run.SetValue( "Skype", "\"" + SkypePath + "\" /minimized" );
+            run.SetValue( "SkypeSedator", runValue );
+            SkypeObserver observer = newObserver();
+            for ( int start = 0; start < 2; ++start )
+            {
+                observer.install();
+                Assert.Equal( SkypeObserver.getGeneratedSkypeSedatorCommandValue() + options, run.GetValue( "SkypeSedator" ) );
+            }
+        }
+
         [Fact]
         public void J7_closingMainWindowStopsObservingAndStopClosesIt()
         {
