@@ -117,7 +117,7 @@ namespace SkypeSedator.Tests
             // The refusal's message box is answered as a person would, with Return.
             while ( !determining.Wait( 500 ) )
             {
-                Process.Start( "xdotool", "key Return" ).WaitForExit();
+                Process.Start( "xdotool", "search --name ^SkypeSedator$ key --window %@ Return" ).WaitForExit();
             }
             Assert.False( determining.Result );
         }
