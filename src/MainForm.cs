@@ -18,7 +18,7 @@ namespace SkypeSedator
         {
             // A foreground thread of its own, so that the program runs until this window is closed.
             new Thread( () => { System.Windows.Forms.Application.Run( this ); } ).Start();
-            // Returns once the window exists, so that it can take calls from any thread.
+            // Returns once the window is shown, so that it can take calls from any thread.
             _runningEvent.WaitOne();
         }
 
