@@ -365,74 +365,75 @@ namespace SkypeSedator
         {
             object skypePathObject = getSkypePath();
             string skypeSedatorCommandValueName;
-            RegistryKey autoStartKey = getAutoStartKey( out skypeSedatorCommandValueName );
-
-            string autoStartSkypeValue = autoStartKey.GetValue( "Skype" ) as string;
-
-            string skypeSedatorCommandValue = getGeneratedSkypeSedatorCommandValue();
-            string currentSkypeSedatorCommandValue = autoStartKey.GetValue( skypeSedatorCommandValueName ) as string;
-
-            StringBuilder message = new StringBuilder();
-            
-            // Only when the client has a registered open command and its own Run value exists does
-            // this process offer or refresh its own Run value.
-            if ( skypePathObject != null  &&  autoStartSkypeValue != null )
+            using ( RegistryKey autoStartKey = getAutoStartKey( out skypeSedatorCommandValueName ) )
             {
-                if ( currentSkypeSedatorCommandValue == null )
-                {
-                    message = new StringBuilder();
-                    message.AppendLine( "Skype is set to start with Windows." );
-                    message.AppendLine();
-                    message.AppendLine( "OK to install SkypeSedator to start with Windows? (recommended)" );
+                string autoStartSkypeValue = autoStartKey.GetValue( "Skype" ) as string;
 
-                    if ( _mainForm.ShowMessageBox( message.ToString(), MessageBoxButtons.OKCancel ) == DialogResult.OK )
+                string skypeSedatorCommandValue = getGeneratedSkypeSedatorCommandValue();
+                string currentSkypeSedatorCommandValue = autoStartKey.GetValue( skypeSedatorCommandValueName ) as string;
+
+                StringBuilder message = new StringBuilder();
+            
+                // Only when the client has a registered open command and its own Run value exists does
+                // this process offer or refresh its own Run value.
+                if ( skypePathObject != null  &&  autoStartSkypeValue != null )
+                {
+                    if ( currentSkypeSedatorCommandValue == null )
                     {
-                        autoStartKey.SetValue( skypeSedatorCommandValueName, skypeSedatorCommandValue );
+                        message = new StringBuilder();
+                        message.AppendLine( "Skype is set to start with Windows." );
+                        message.AppendLine();
+                        message.AppendLine( "OK to install SkypeSedator to start with Windows? (recommended)" );
+
+                        if ( _mainForm.ShowMessageBox( message.ToString(), MessageBoxButtons.OKCancel ) == DialogResult.OK )
+                        {
+                            autoStartKey.SetValue( skypeSedatorCommandValueName, skypeSedatorCommandValue );
+                        }
+                        return;
                     }
+
+                    //Keep any existing extra options only change the first program path to our SkypeSedator path
+                    string extraOptions = string.Empty;
+                    // The quoted form is tried first so a quoted path loses its closing quote along
+                    // with ".exe"; the bare ".exe" only matches an unquoted path.
+                    string[] checkForString = {".exe\"", ".exe" };
+                    int endPos;
+                    foreach( string search in checkForString )
+                    {
+                        endPos = currentSkypeSedatorCommandValue.IndexOf(search);
+                        if ( endPos >= 0 )
+                        {
+                            // Skips the search text, so for "C:\x.exe" -n the options are " -n", space
+                            // included; a value with nothing after the path keeps no options.
+                            endPos += search.Length; //add trailing characters to get to the extra options (if any)
+                            if ( endPos > currentSkypeSedatorCommandValue.Length )
+                            {
+                                break;
+                            }
+                            extraOptions = currentSkypeSedatorCommandValue.Substring( endPos );
+                            break;
+                        }
+                    }
+                
+                    // Rewrites the path part with the current executable and keeps whatever followed
+                    // it, so moving the executable does not drop user-added options.
+                    autoStartKey.SetValue( skypeSedatorCommandValueName, skypeSedatorCommandValue + extraOptions );
                     return;
                 }
 
-                //Keep any existing extra options only change the first program path to our SkypeSedator path
-                string extraOptions = string.Empty;
-                // The quoted form is tried first so a quoted path loses its closing quote along
-                // with ".exe"; the bare ".exe" only matches an unquoted path.
-                string[] checkForString = {".exe\"", ".exe" };
-                int endPos;
-                foreach( string search in checkForString )
+                //Skype has been removed from startup
+                if ( currentSkypeSedatorCommandValue != null )
                 {
-                    endPos = currentSkypeSedatorCommandValue.IndexOf(search);
-                    if ( endPos >= 0 )
+                    message = new StringBuilder();
+                    message.AppendLine( "SkypeSedator is set to start with Windows." );
+                    message.AppendLine( "However, Skype is not set to start with Windows. (See Skype Options)" );
+                    message.AppendLine();
+                    message.AppendLine( "OK to disable SkypeSedator to start with Windows? (recommended)" );
+
+                    if ( _mainForm.ShowMessageBox( message.ToString(), MessageBoxButtons.OKCancel ) == DialogResult.OK )
                     {
-                        // Skips the search text, so for "C:\x.exe" -n the options are " -n", space
-                        // included; a value with nothing after the path keeps no options.
-                        endPos += search.Length; //add trailing characters to get to the extra options (if any)
-                        if ( endPos > currentSkypeSedatorCommandValue.Length )
-                        {
-                            break;
-                        }
-                        extraOptions = currentSkypeSedatorCommandValue.Substring( endPos );
-                        break;
+                        autoStartKey.DeleteValue( skypeSedatorCommandValueName );
                     }
-                }
-                
-                // Rewrites the path part with the current executable and keeps whatever followed
-                // it, so moving the executable does not drop user-added options.
-                autoStartKey.SetValue( skypeSedatorCommandValueName, skypeSedatorCommandValue + extraOptions );
-                return;
-            }
-
-            //Skype has been removed from startup
-            if ( currentSkypeSedatorCommandValue != null )
-            {
-                message = new StringBuilder();
-                message.AppendLine( "SkypeSedator is set to start with Windows." );
-                message.AppendLine( "However, Skype is not set to start with Windows. (See Skype Options)" );
-                message.AppendLine();
-                message.AppendLine( "OK to disable SkypeSedator to start with Windows? (recommended)" );
-
-                if ( _mainForm.ShowMessageBox( message.ToString(), MessageBoxButtons.OKCancel ) == DialogResult.OK )
-                {
-                    autoStartKey.DeleteValue( skypeSedatorCommandValueName );
                 }
             }
         }
@@ -457,12 +458,19 @@ namespace SkypeSedator
 
         static string getSkypePath()
         {
-            RegistryKey skypeRegKey = Registry.ClassesRoot.OpenSubKey( @"skype\shell\open\command" );
-            object skypePathObject = skypeRegKey.GetValue("");
-            // Takes the text between the first pair of double quotes, so the registered command
-            // must begin with a quoted path.
-            string skypePath = skypePathObject.ToString().Split( new char[]{ '"' } )[1];
-            return skypePath;
+            using ( RegistryKey skypeRegKey = Registry.ClassesRoot.OpenSubKey( @"skype\shell\open\command" ) )
+            {
+                // Without the open command the client counts as not registered.
+                if ( skypeRegKey == null )
+                {
+                    return null;
+                }
+                object skypePathObject = skypeRegKey.GetValue("");
+                // Takes the text between the first pair of double quotes, so the registered command
+                // must begin with a quoted path.
+                string skypePath = skypePathObject.ToString().Split( new char[]{ '"' } )[1];
+                return skypePath;
+            }
         }
 
         public void stop()

@@ -171,6 +171,13 @@ namespace SkypeSedator.Tests
             }
         }
 
+        // install() closes its Run key, and Mono's registry then refuses every other open handle of
+        // that key, so the value is read through a new one.
+        static object runValueAfterInstall()
+        {
+            return Registry.CurrentUser.OpenSubKey( RunKeyName ).GetValue( "SkypeSedator" );
+        }
+
         [Theory]
         [InlineData( "\"/a/SkypeSedator.exe\" \"/b/Skype\" /minimized", " \"/b/Skype\" /minimized" )]
         [InlineData( "/a/SkypeSedator.exe -x", " -x" )]
@@ -185,8 +192,19 @@ namespace SkypeSedator.Tests
             for ( int start = 0; start < 2; ++start )
             {
                 observer.install();
-                Assert.Equal( SkypeObserver.getGeneratedSkypeSedatorCommandValue() + options, run.GetValue( "SkypeSedator" ) );
+                Assert.Equal( SkypeObserver.getGeneratedSkypeSedatorCommandValue() + options, runValueAfterInstall() );
             }
+        }
+
+        [Fact]
+        public void J6_installTakesSkypeWithoutOpenCommandAsNotRegistered()
+        {
+            Registry.ClassesRoot.DeleteSubKeyTree( "skype", false );
+            RegistryKey run = Registry.CurrentUser.CreateSubKey( RunKeyName );
+            run.SetValue( "Skype", "\"" + SkypePath + "\" /minimized" );
+            run.DeleteValue( "SkypeSedator", false );
+            newObserver().install();
+            Assert.Null( runValueAfterInstall() );
         }
 
         [Fact]
