@@ -192,10 +192,10 @@ namespace SkypeSedator
 
         public void startObserving()
         {
-            System.Threading.Timer aTimer = new System.Threading.Timer(onPollTimer);
+            _aTimer = new System.Threading.Timer(onPollTimer);
             // Fires once at once; onPollTimer schedules each later run 500 ms after the previous
             // pass.
-            aTimer.Change(0, Timeout.Infinite);
+            _aTimer.Change(0, Timeout.Infinite);
         }
 
         /// <summary>
@@ -204,9 +204,13 @@ namespace SkypeSedator
         public void stopObserving()
         {
             _onMainWindowFoundAction = null;
-            if ( _aTimer != null )
+            lock ( this )
             {
-                _aTimer.Change( Timeout.Infinite, Timeout.Infinite );
+                if ( _aTimer != null )
+                {
+                    _aTimer.Change( Timeout.Infinite, Timeout.Infinite );
+                    _aTimer = null;
+                }
             }
         }
 
@@ -342,10 +346,15 @@ namespace SkypeSedator
                 closeSkypeHomeWindow();
 
 
-                // The timer is re-armed only after a full pass succeeds; any exception ends
-                // polling, because the catch blocks never call Change again.
-                _aTimer = stateArgument as System.Threading.Timer;
-                _aTimer.Change( 500, Timeout.Infinite );
+                // The timer is re-armed only after a full pass succeeds, and only while observing;
+                // any exception ends polling, because the catch blocks never call Change again.
+                lock ( this )
+                {
+                    if ( _aTimer != null )
+                    {
+                        _aTimer.Change( 500, Timeout.Infinite );
+                    }
+                }
 
                 Logger.log( DateTime.Now );
             }
