@@ -293,9 +293,10 @@ namespace SkypeSedator
                 return;
             }
 
-            if ( _onMainWindowFoundAction != null )
+            Action<IntPtr> onMainWindowFoundAction = _onMainWindowFoundAction;
+            if ( onMainWindowFoundAction != null )
             {
-                _onMainWindowFoundAction( mainWindowInfo.WindowHandle );
+                onMainWindowFoundAction( mainWindowInfo.WindowHandle );
             }
         }
 
