@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -115,8 +116,8 @@ namespace SkypeSedator
             }
 
             // Everything after the first argument is passed on as the client's arguments, joined
-            // with single spaces.
-            string commandArguments = string.Join( " ", _args, 1, _args.Length - 1 );
+            // with single spaces; one that holds a space is quoted so that it stays one argument.
+            string commandArguments = string.Join( " ", _args.Skip( 1 ).Select( argument => argument.Contains( " " ) ? '"' + argument + '"' : argument ) );
 
             Process aNewSkypeProcess = new Process();
             aNewSkypeProcess.StartInfo.FileName = _args[0];
