@@ -164,7 +164,7 @@ namespace SkypeSedator
                 fileName = "";
                 try 
 	            {	        
-		            fileName = aProcess.MainModule.ToString();
+		            fileName = aProcess.MainModule.FileName;
 	            }
 	            catch
 	            {
