@@ -16,8 +16,10 @@ namespace SkypeSedator
 
         public void startRunning()
         {
-            // A foreground thread of its own, so that the program runs until this window is closed.
-            new Thread( () => { System.Windows.Forms.Application.Run( this ); } ).Start();
+            // A foreground STA thread of its own, so that the program runs until this window is closed.
+            Thread thread = new Thread( () => { System.Windows.Forms.Application.Run( this ); } );
+            thread.SetApartmentState( ApartmentState.STA );
+            thread.Start();
             // Returns once the window is shown, so that it can take calls from any thread.
             _runningEvent.WaitOne();
         }

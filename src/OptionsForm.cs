@@ -54,10 +54,15 @@ namespace SkypeSedator
         public void startRunning()
         {
             //Do it on another thread to get away from locking issues
-            ThreadPool.QueueUserWorkItem( new WaitCallback( ( thradArg ) =>
+            // An STA thread, as Windows Forms needs; a background one, so that the panel does not
+            // keep the program running.
+            Thread thread = new Thread( () =>
             {
                 System.Windows.Forms.Application.Run( this ); 
-            } ) );
+            } );
+            thread.SetApartmentState( ApartmentState.STA );
+            thread.IsBackground = true;
+            thread.Start();
         }
     }
 }
