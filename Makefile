@@ -12,8 +12,10 @@ all:
 	done
 
 # The tests write to a registry of their own (Mono keeps it under HOME and MONO_REGISTRY_PATH).
+# Xvfb runs with -noreset: else it resets when its last client leaves, and drops a connection
+# that comes during the reset, as Windows Forms' comes right after libgdiplus' first one closes.
 test: all
 	registry=$$(mktemp -d) && HOME=$$registry MONO_REGISTRY_PATH=$$registry \
-		xvfb-run -a mono $(XUNIT) $(TEST_OUT)/SkypeSedator.Tests.dll -noshadow
+		xvfb-run -a -s '-screen 0 1280x1024x24 -noreset' mono $(XUNIT) $(TEST_OUT)/SkypeSedator.Tests.dll -noshadow
 
 .PHONY: all test

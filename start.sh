@@ -8,7 +8,7 @@ out=$here/src/bin/Debug/net48
 bash "$here/stubs/registry.sh" || exit 1
 if [ -z "${DISPLAY:-}" ]; then
     export DISPLAY=:77
-    Xvfb $DISPLAY -screen 0 1024x768x24 &
+    Xvfb $DISPLAY -screen 0 1024x768x24 -noreset &
     sleep 1
 fi
 exec mono "$out/SkypeSedator.exe" "$@"
