@@ -233,7 +233,7 @@ namespace SkypeSedator
             _optionsWindow.clear();
 
 
-		    Logger.log( string.Format( "searching skype windows ==============" ) );
+		    Logger.log( "searching skype windows ==============" );
 
             Process skypeProcess = _getProcessDelegate();
             if ( skypeProcess == null )
@@ -243,7 +243,7 @@ namespace SkypeSedator
 
             // Looked up again by Id so that an exited process throws ArgumentException here, which
             // ends polling in onPollTimer.
-            Process _aProcess = Process.GetProcessById( skypeProcess.Id );
+            Process.GetProcessById( skypeProcess.Id );
 
             IntPtr aWindowHandle;
             int aProcessId;
@@ -374,7 +374,7 @@ namespace SkypeSedator
 
         public void install()
         {
-            object skypePathObject = getSkypePath();
+            string skypePath = getSkypePath();
             string skypeSedatorCommandValueName;
             using ( RegistryKey autoStartKey = getAutoStartKey( out skypeSedatorCommandValueName ) )
             {
@@ -387,7 +387,7 @@ namespace SkypeSedator
             
                 // Only when the client has a registered open command and its own Run value exists does
                 // this process offer or refresh its own Run value.
-                if ( skypePathObject != null  &&  autoStartSkypeValue != null )
+                if ( skypePath != null  &&  autoStartSkypeValue != null )
                 {
                     if ( currentSkypeSedatorCommandValue == null )
                     {
