@@ -14,7 +14,7 @@ using Xunit;
 namespace SkypeSedator.Tests
 {
     /// <summary>
-    /// The jobs of ../shared/JOBS.md, run with the Skype and user32 stand-ins of stubs/ on Xvfb.
+    /// What the program does, run with the Skype and user32 stand-ins of stubs/ on Xvfb.
     /// </summary>
     public class SkypeObserverTests : IDisposable
     {
@@ -87,7 +87,7 @@ namespace SkypeSedator.Tests
         }
 
         [Fact]
-        public void J1_findsRunningSkypeByName()
+        public void findsRunningSkypeByName()
         {
             Process skype = startSkype();
             SkypeObserver observer = newObserver();
@@ -101,7 +101,7 @@ namespace SkypeSedator.Tests
         }
 
         [Fact]
-        public void J2_startsSkypeOfCommandLineAndRefusesOtherFiles()
+        public void startsSkypeOfCommandLineAndRefusesOtherFiles()
         {
             SkypeObserver observer = newObserver( SkypePath, "/minimized", "/x" );
             Assert.True( observer.determineSkypeProcessSearchMethod() );
@@ -123,7 +123,7 @@ namespace SkypeSedator.Tests
         }
 
         [Fact]
-        public void J3_closesHomeAndMainWindows()
+        public void closesHomeAndMainWindows()
         {
             Process skype = startSkype();
             SkypeObserver observer = new SkypeObserver( () => skype );
@@ -133,7 +133,7 @@ namespace SkypeSedator.Tests
         }
 
         [Fact]
-        public void J4_optionsPanelOpensBelowOptionsDialogAndClosesWithIt()
+        public void optionsPanelOpensBelowOptionsDialogAndClosesWithIt()
         {
             Registry.CurrentUser.CreateSubKey( RunKeyName );
             Process skype = startSkype();
@@ -152,7 +152,7 @@ namespace SkypeSedator.Tests
         }
 
         [Fact]
-        public void J5_optionsPanelShowsAndWritesRunValue()
+        public void optionsPanelShowsAndWritesRunValue()
         {
             RegistryKey run = Registry.CurrentUser.CreateSubKey( RunKeyName );
             run.SetValue( "SkypeSedator", "\"/a/SkypeSedator.exe\" -x" );
@@ -182,7 +182,7 @@ namespace SkypeSedator.Tests
         [InlineData( "\"/a/SkypeSedator.exe\" \"/b/Skype\" /minimized", " \"/b/Skype\" /minimized" )]
         [InlineData( "/a/SkypeSedator.exe -x", " -x" )]
         [InlineData( "\"/a/SkypeSedator.exe\"", "" )]
-        public void J6_installRewritesPathAndKeepsOptions( string runValue, string options )
+        public void installRewritesPathAndKeepsOptions( string runValue, string options )
         {
             Registry.ClassesRoot.CreateSubKey( @"skype\shell\open\command" ).SetValue( "", "\"" + SkypePath + "\" \"/uri:%1\"" );
             RegistryKey run = Registry.CurrentUser.CreateSubKey( RunKeyName );
@@ -197,7 +197,7 @@ namespace SkypeSedator.Tests
         }
 
         [Fact]
-        public void J6_installTakesSkypeWithoutOpenCommandAsNotRegistered()
+        public void installTakesSkypeWithoutOpenCommandAsNotRegistered()
         {
             Registry.ClassesRoot.DeleteSubKeyTree( "skype", false );
             RegistryKey run = Registry.CurrentUser.CreateSubKey( RunKeyName );
@@ -208,7 +208,7 @@ namespace SkypeSedator.Tests
         }
 
         [Fact]
-        public void J7_closingMainWindowStopsObservingAndStopClosesIt()
+        public void closingMainWindowStopsObservingAndStopClosesIt()
         {
             startSkype();
             SkypeObserver observer = newObserver();
